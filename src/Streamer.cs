@@ -1,8 +1,6 @@
 using System;
 using MediaPortal.GUI.Library;
 using MediaPortal.Player;
-using MediaPortal.Profile;
-using MediaPortal.Util;
 using System.Drawing;
 
 #region talraNia video plugin namespace
@@ -53,6 +51,16 @@ namespace belsaVia
             _streamer.PlayingFinished += new PlayingFinishedEventHandler(StreamerPlayingFinished);
             _streamer.Start();
             Log.Error("Start camera grid: " + cameraID);
+        }
+
+        /// <summary>
+        /// The stream is signalled and awaited, so no frame reaches the slot after this returns.
+        /// </summary>
+        public void stop()
+        {
+            _streamer.SignalToStop();
+            _streamer.WaitForStop();
+            Log.Error("Stop camera grid: " + cameraID);
         }
 
         /// <summary>
@@ -134,7 +142,7 @@ namespace belsaVia
             // of one frame from interleaving with another frame or with the error handler.
             lock (this)
             {
-                Log.Error("Setting filename: [talrania:video" + _framecount + "]");
+                Log.Error("Setting filename: [talrania:video" + cameraID + "-" + _framecount + "]");
                 if (cameraID == 0)
                 {
                     // A count of zero means no frame texture has been registered yet, so there is
@@ -143,12 +151,12 @@ namespace belsaVia
                     {
                         //free previous image
                         _videoPlayer0.RemoveMemoryImageTexture();
-                        GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
+                        GUITextureManager.ReleaseTexture("[talrania:video" + cameraID + "-" + _framecount + "]");
                     }
 
                     // The counter moves between the release and the load, so the release frees the
-                    // previous frame's name and the load uses a fresh one. With _framecount at 3,
-                    // "[talrania:video3]" is freed and the frame is loaded as "[talrania:video4]".
+                    // previous frame's name and the load uses a fresh one. With cameraID 0 and _framecount at 3,
+                    // "[talrania:video0-3]" is freed and the frame is loaded as "[talrania:video0-4]".
                     _framecount++;
                     // convert Bitmap to DirectX Texture
                     try
@@ -156,16 +164,16 @@ namespace belsaVia
                         // Each frame gets its own texture name, so the image control sees a new
                         // file name and reloads instead of keeping the old texture. If loading
                         // throws, the control is still pointed at the new name.
-                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
+                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + cameraID + "-" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
                     }
                     catch
                     {
                     }
 
                     // load it in the control
-                    _videoPlayer0.SetFileName("[talrania:video" + _framecount + "]");
+                    _videoPlayer0.SetFileName("[talrania:video" + cameraID + "-" + _framecount + "]");
                     _videoPlayer0.UpdateLayout();
-                    Log.Error("Setting filename: [talrania:video" + _framecount + "]");
+                    Log.Error("Setting filename: [talrania:video" + cameraID + "-" + _framecount + "]");
                 }
                 if (cameraID == 1)
                 {
@@ -173,22 +181,22 @@ namespace belsaVia
                     {
                         //free previous image
                         _videoPlayer1.RemoveMemoryImageTexture();
-                        GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
+                        GUITextureManager.ReleaseTexture("[talrania:video" + cameraID + "-" + _framecount + "]");
                     }
 
                     _framecount++;
                     // convert Bitmap to DirectX Texture
                     try
                     {
-                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
+                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + cameraID + "-" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
                     }
                     catch
                     {
                     }
                     // load it in the control
-                    _videoPlayer1.SetFileName("[talrania:video" + _framecount + "]");
+                    _videoPlayer1.SetFileName("[talrania:video" + cameraID + "-" + _framecount + "]");
                     _videoPlayer1.UpdateLayout();
-                    Log.Error("Setting filename: [talrania:video" + _framecount + "]");
+                    Log.Error("Setting filename: [talrania:video" + cameraID + "-" + _framecount + "]");
                 }
                 if (cameraID == 2)
                 {
@@ -196,22 +204,22 @@ namespace belsaVia
                     {
                         //free previous image
                         _videoPlayer2.RemoveMemoryImageTexture();
-                        GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
+                        GUITextureManager.ReleaseTexture("[talrania:video" + cameraID + "-" + _framecount + "]");
                     }
 
                     _framecount++;
                     // convert Bitmap to DirectX Texture
                     try
                     {
-                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
+                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + cameraID + "-" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
                     }
                     catch
                     {
                     }
                     // load it in the control
-                    _videoPlayer2.SetFileName("[talrania:video" + _framecount + "]");
+                    _videoPlayer2.SetFileName("[talrania:video" + cameraID + "-" + _framecount + "]");
                     _videoPlayer2.UpdateLayout();
-                    Log.Error("Setting filename: [talrania:video" + _framecount + "]");
+                    Log.Error("Setting filename: [talrania:video" + cameraID + "-" + _framecount + "]");
                 }
                 if (cameraID == 3)
                 {
@@ -219,22 +227,22 @@ namespace belsaVia
                     {
                         //free previous image
                         _videoPlayer3.RemoveMemoryImageTexture();
-                        GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
+                        GUITextureManager.ReleaseTexture("[talrania:video" + cameraID + "-" + _framecount + "]");
                     }
 
                     _framecount++;
                     // convert Bitmap to DirectX Texture
                     try
                     {
-                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
+                        GUITextureManager.LoadFromMemory(eventArgs.Frame, "[talrania:video" + cameraID + "-" + _framecount + "]", 0, eventArgs.Frame.Width, eventArgs.Frame.Height);
                     }
                     catch
                     {
                     }
                     // load it in the control
-                    _videoPlayer3.SetFileName("[talrania:video" + _framecount + "]");
+                    _videoPlayer3.SetFileName("[talrania:video" + cameraID + "-" + _framecount + "]");
                     _videoPlayer3.UpdateLayout();
-                    Log.Error("Setting filename: [talrania:video             " + _framecount + "]");
+                    Log.Error("Setting filename: [talrania:video" + cameraID + "-" + _framecount + "]");
                 }
             }
         }

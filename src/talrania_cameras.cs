@@ -110,13 +110,9 @@ namespace belsaVia
 
         protected override void OnPageLoad()
         {
-            // Resets any cached server and takes the first configured one, so the Server getter's
-            // property lookup only runs when no server is configured.
+            // Resets any cached server, so the Server getter looks up the one chosen in
+            // "#ispyserver".
             _server = null;
-            if (ServerList.Servers.talrania.Length > 0)
-            {
-                _server = ServerList.Servers.talrania[0];
-            }
 
 
             bool connOK = false;
@@ -259,9 +255,11 @@ namespace belsaVia
                 if (selectedCamera != -1)
                 {
                     _selectedCamera = (Content.Camera)_facadeLayout[selectedCamera].TVTag;
+                    // The last camera's stream stops whatever this one is, so an offline camera
+                    // shows the offline image.
+                    Cleanup();
                     if ((_selectedCamera.Online) && !string.IsNullOrEmpty(_selectedCamera.IPAddress))
                     {
-                        Cleanup();
                         PlayLiveViewFromSelectedCamera();
                     }
                 }

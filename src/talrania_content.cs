@@ -5,8 +5,6 @@ using System.Linq;
 using MediaPortal.Configuration;
 using MediaPortal.GUI.Library;
 using MediaPortal.Player;
-using MediaPortal.Playlists;
-using MediaPortal.Profile;
 using belsaVia.Configuration;
 using belsaVia.Utility;
 using Action = MediaPortal.GUI.Library.Action;

@@ -1,7 +1,6 @@
 using MediaPortal.Configuration;
 using MediaPortal.Dialogs;
 using MediaPortal.GUI.Library;
-using MediaPortal.Profile;
 using System;
 using System.Timers;
 using belsaVia.Configuration;
@@ -222,10 +221,24 @@ namespace belsaVia
         {
             base.OnClicked(controlId, control, actionType);
 
-            // A select action from any control except _goCameras opens the cameras window for
-            // _selectedServer.
-            if (actionType == Action.ActionType.ACTION_SELECT_ITEM && control != _goCameras)
+            // A select action from the server list (or any control but the two buttons) opens the
+            // cameras window for the selected server.
+            if (actionType == Action.ActionType.ACTION_SELECT_ITEM && control != _goCameras && control != _goGrid)
             {
+                // Can get information from layout control
+                if (control == _facadeLayout)
+                {
+                    int iServerIndex = _facadeLayout.SelectedListItemIndex;
+
+                    // -1 means no item is selected.
+                    if (iServerIndex == -1)
+                    {
+                        return;
+                    }
+
+                    _selectedServer = (configTalrania) _facadeLayout[iServerIndex].MusicTag;
+                }
+
                 // just selected server
                 Cleanup();
 
@@ -240,28 +253,6 @@ namespace belsaVia
                 GUIWindowManager.Add(ref page);
                 gui.Init();
                 GUIWindowManager.ActivateWindow(gui.GetID, false);
-
-                // Can get information from layout control
-                if (control == _facadeLayout)
-                {
-                    int iServerIndex = _facadeLayout.SelectedListItemIndex;
-
-                    // -1 means no item is selected.
-                    if (iServerIndex == -1)
-                    {
-                        return;
-                    }
-
-                    _tmrRoll.Stop();
-
-                    _selectedServer = (configTalrania) _facadeLayout[iServerIndex].MusicTag;
-                    _liveCameras = Configuration.Content.Cameras(_selectedServer).Where(p=>p.Online).ToList();
-                    _cameraindex = 0;
-
-                    PlayLiveViewFromSelectedServer();
-
-                    _tmrRoll.Start();
-                }
             }
             else if (control == _goCameras)
             {
