@@ -55,9 +55,9 @@ internal static class Program
                     default: Console.WriteLine(Usage); break;
                 }
             }
-            catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException)
+            catch (Exception ex)
             {
-                Console.WriteLine(Usage);
+                Console.WriteLine(ex is FormatException || ex is IndexOutOfRangeException ? Usage : ex.GetBaseException().Message);
             }
         }
     }
