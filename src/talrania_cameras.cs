@@ -255,8 +255,8 @@ namespace belsaVia
                 if (selectedCamera != -1)
                 {
                     _selectedCamera = (Content.Camera)_facadeLayout[selectedCamera].TVTag;
-                    // The last camera's stream stops whatever this one is, so an offline camera
-                    // shows the offline image.
+                    // The previous camera's stream is stopped whatever this one is, so an offline
+                    // camera shows the offline image instead of the previous camera.
                     Cleanup();
                     if ((_selectedCamera.Online) && !string.IsNullOrEmpty(_selectedCamera.IPAddress))
                     {
