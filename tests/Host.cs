@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using belsaVia;
 using belsaVia.Configuration;
+using belsaVia.Utility;
 using MediaPortal.Configuration;
 using MediaPortal.Dialogs;
 using MediaPortal.GUI.Library;
@@ -102,8 +103,7 @@ namespace belsaVia.Tests
 
         protected static string Get(configTalrania server, string request)
         {
-            using (var client = new WebClient())
-                return client.DownloadString("http://" + server.ipaddress + ":" + server.port + request);
+            return Tools.GetFullUrlContent("http://" + server.ipaddress + ":" + server.port + request, 5);
         }
 
         public void Dispose()
