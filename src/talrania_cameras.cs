@@ -83,8 +83,8 @@ namespace belsaVia
         }
 
         /// <summary>
-        /// Stops and releases the running MJPEG stream, if any; it can be called repeatedly because
-        /// it nulls the field afterwards.
+        /// Stops and releases the running MJPEG stream and its last frame texture, if any; it can be
+        /// called repeatedly because it nulls the field afterwards.
         /// </summary>
         private void Cleanup()
         {
@@ -98,6 +98,7 @@ namespace belsaVia
                     _streamer.WaitForStop();
                     _streamer.SafeDispose();
                     _streamer = null;
+                    GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
                 }
 
             }
@@ -118,8 +119,10 @@ namespace belsaVia
             bool connOK = false;
             List<Content.Camera> cameras = new List<Content.Camera>();
 
-            // Stops a feed left over from an earlier visit before the camera list is reloaded.
+            // Stops a feed left over from an earlier visit and empties the list before the cameras
+            // are reloaded.
             Cleanup();
+            _facadeLayout.Clear();
 
 
             try
@@ -146,7 +149,7 @@ namespace belsaVia
             {
                 using (var dlgOk = (GUIDialogOK)GUIWindowManager.GetWindow(MessageBoxId))
                 {
-                    dlgOk.SetHeading("Error accessing talraNia at " + Server.ipaddress);
+                    dlgOk.SetHeading("Error accessing talraNia at " + GUIPropertyManager.GetProperty("#ispyserver"));
                     dlgOk.SetLines("Check your IP address and access permissions and try again.\n" + ex.Message);
                     dlgOk.DoModal(GUIWindowManager.ActiveWindow);
                 }

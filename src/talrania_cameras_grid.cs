@@ -103,7 +103,7 @@ namespace belsaVia
             {
                 using (var dlgOk = (GUIDialogOK)GUIWindowManager.GetWindow(MessageBoxId))
                 {
-                    dlgOk.SetHeading("Error accessing talraNia at " + Server.ipaddress);
+                    dlgOk.SetHeading("Error accessing talraNia at " + GUIPropertyManager.GetProperty("#ispyserver"));
                     dlgOk.SetLines("Check your IP address and access permissions and try again.\n" + ex.Message);
                     dlgOk.DoModal(GUIWindowManager.ActiveWindow);
                 }

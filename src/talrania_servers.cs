@@ -43,6 +43,12 @@ namespace belsaVia
         private Timer _tmrRoll;
 
         /// <summary>
+        /// Held by Cleanup and by a timer tick, so a tick never starts a stream while or after
+        /// Cleanup stops it.
+        /// </summary>
+        private readonly object _rollLock = new object();
+
+        /// <summary>
         /// Index into _liveCameras; PlayLiveViewFromSelectedServer wraps it to 0 once it passes the
         /// end.
         /// </summary>
@@ -74,25 +80,32 @@ namespace belsaVia
         {
             // The timer is stopped before the stream so a tick cannot start a new stream
             // afterwards. Nulling both fields makes a repeated call do nothing.
-            if (_tmrRoll != null)
+            lock (_rollLock)
             {
-                _tmrRoll.Stop();
-                _tmrRoll.Dispose();
-                _tmrRoll = null;
-            }
-               
-            if (_streamer != null)
-            {
-                _streamer.SignalToStop();
-                _streamer.WaitForStop();
-                _streamer = null;
+                if (_tmrRoll != null)
+                {
+                    _tmrRoll.Stop();
+                    _tmrRoll.Dispose();
+                    _tmrRoll = null;
+                }
+
+                if (_streamer != null)
+                {
+                    _streamer.SignalToStop();
+                    _streamer.WaitForStop();
+                    _streamer = null;
+                    // The last frame's texture is released too.
+                    GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
+                }
             }
         }
 
         protected override void OnPageLoad()
         {
-            // Only the first server that has cameras becomes the initial selection.
+            // Only the first server that has cameras becomes the initial selection; the list is
+            // emptied first, as it still holds the servers of an earlier visit.
             var first = true;
+            _facadeLayout.Clear();
 
             if (Configuration.ServerList.Servers.talrania.Length > 0)
             {
@@ -172,9 +185,15 @@ namespace belsaVia
 
         void TmrRollElapsed(object sender, ElapsedEventArgs e)
         {
-            // The index may go past the end here; PlayLiveViewFromSelectedServer wraps it.
-            _cameraindex++;
-            PlayLiveViewFromSelectedServer();
+            lock (_rollLock)
+            {
+                // A tick that was already due when Cleanup stopped this timer starts nothing.
+                if (sender != _tmrRoll)
+                    return;
+                // The index may go past the end here; PlayLiveViewFromSelectedServer wraps it.
+                _cameraindex++;
+                PlayLiveViewFromSelectedServer();
+            }
         }
 
         public override void Process()
@@ -259,7 +278,7 @@ namespace belsaVia
                 try
                 {
                     Cleanup();
-                    _tmrRoll.Stop();
+                    _tmrRoll?.Stop();
                 }
                 catch (Exception)
                 {
@@ -281,7 +300,7 @@ namespace belsaVia
                 try
                 {
                     Cleanup();
-                    _tmrRoll.Stop();
+                    _tmrRoll?.Stop();
                 }
                 catch (Exception)
                 {

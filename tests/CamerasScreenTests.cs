@@ -31,6 +31,16 @@ namespace belsaVia.Tests
         }
 
         [Fact]
+        public void ServerRemovedInSetup_IsReportedWhenChosen()
+        {
+            OpenServersScreen(StartServer());
+            Configuration.ServerList.Servers.talrania = new Configuration.configTalrania[0];
+            GUIWindowManager.Click(50);
+            Assert.Contains("[dialog] Error accessing talraNia at 127.0.0.1", Output);
+            Assert.DoesNotContain("Exception", Output);
+        }
+
+        [Fact]
         public void Command_ShowsTheReplyAndTakesEffect()
         {
             var server = OpenCamerasScreen();
@@ -68,6 +78,7 @@ namespace belsaVia.Tests
             Assert.Matches(@"\[player\] .* from http://127\.0\.0\.1:\d+/loadclip\.mp4\?oid=1&ot=2&fn=" + Regex.Escape(recorded[0]) + @": [1-9]\d* bytes", Output);
 
             GUIWindowManager.Back();
+            Assert.Equal(5, Regex.Matches(Show(), @"\d (Front door|Garden|Garage|Hall|Drive) icon").Count);
             GUIWindowManager.Click(2);
             Assert.Matches(@"> 1 " + Regex.Escape(created.ToString("G")), Show());
         }

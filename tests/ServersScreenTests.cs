@@ -69,6 +69,7 @@ namespace belsaVia.Tests
             Assert.Matches(@"> 0 Porch icon", Show());
 
             GUIWindowManager.Back();
+            Assert.Matches(@"facadeview 50:\s+> 0 127\.0\.0\.1\s+1 127\.0\.0\.2\s+image", Show());
             GUIWindowManager.Click(2);
             Assert.Equal(157801, GUIWindowManager.ActiveWindow);
             Assert.Matches(@"> 0 Front door icon", Show());

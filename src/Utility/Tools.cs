@@ -124,6 +124,12 @@ namespace belsaVia.Utility
                     strResult += NL + NL + "Status: " + myHttpWebResponse.StatusCode + ": " + myHttpWebResponse.StatusDescription;
                 }  
             }
+            finally
+            {
+                // Closing the response also closes its stream, when reading it failed too.
+                if (myHttpWebResponse != null)
+                    myHttpWebResponse.Close();
+            }
 
             return strResult;
         }
@@ -138,16 +144,22 @@ namespace belsaVia.Utility
 
             var myReq = (HttpWebRequest)WebRequest.Create(url);
             var myResp = myReq.GetResponse();
-            var stream = myResp.GetResponseStream();
-            if (stream != null)
+            try
             {
-                using (BinaryReader br = new BinaryReader(stream))
+                var stream = myResp.GetResponseStream();
+                if (stream != null)
                 {
-                    b = br.ReadBytes(1000000);
-                    br.Close();
+                    using (BinaryReader br = new BinaryReader(stream))
+                    {
+                        b = br.ReadBytes(1000000);
+                        br.Close();
+                    }
                 }
             }
-            myResp.Close();
+            finally
+            {
+                myResp.Close();
+            }
             return b;
         }
 

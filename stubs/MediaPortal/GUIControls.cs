@@ -72,6 +72,8 @@ namespace MediaPortal.GUI.Library
 
         public void Add(GUIListItem item) { _items.Add(item); }
 
+        public void Clear() { _items.Clear(); _cursor = 0; }
+
         public int Count => _items.Count;
 
         public GUIListItem this[int index] => _items[index];

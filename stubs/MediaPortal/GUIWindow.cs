@@ -175,7 +175,7 @@ namespace MediaPortal.GUI.Library
             return Windows.TryGetValue(windowId, out window) ? window : null;
         }
 
-        /// <summary>The old window is destroyed and the new one gets its controls afresh, then loads.</summary>
+        /// <summary>The old window is destroyed and the new one loads; its controls keep what they hold.</summary>
         public static void ActivateWindow(int windowId, bool replaceWindow)
         {
             var window = GetWindow(windowId);
@@ -192,7 +192,6 @@ namespace MediaPortal.GUI.Library
                     History.Push(ActiveWindow);
             }
             ActiveWindow = windowId;
-            window.AllocResources();
             Run(window.PageLoad);
         }
 
