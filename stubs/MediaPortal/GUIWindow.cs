@@ -58,7 +58,6 @@ namespace MediaPortal.GUI.Library
         public enum Window { WINDOW_DIALOG_OK = 2002 }
 
         private readonly List<GUIControl> _controls = new List<GUIControl>();
-        private string _skinFileName;
 
         public virtual int GetID { get; set; }
 
@@ -69,22 +68,14 @@ namespace MediaPortal.GUI.Library
         /// <summary>Reads the skin file, makes its controls and fills the [SkinControl] fields.</summary>
         public bool Load(string skinFileName)
         {
-            _skinFileName = skinFileName;
-            return AllocResources();
-        }
-
-        internal bool AllocResources()
-        {
-            if (_skinFileName == null)
-                return true;
             var skin = new XmlDocument();
             try
             {
-                skin.Load(_skinFileName);
+                skin.Load(skinFileName);
             }
             catch (Exception ex)
             {
-                Log.Error("Cannot load skin " + _skinFileName + ": " + ex.Message);
+                Log.Error("Cannot load skin " + skinFileName + ": " + ex.Message);
                 return false;
             }
             _controls.Clear();
