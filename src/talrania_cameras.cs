@@ -222,7 +222,7 @@ namespace belsaVia
                 Content.Camera cam = (Content.Camera)_facadeLayout[i].TVTag;
                 if (cam.Ident == _selectedCamera.Ident)
                 {
-                    GUIControl.SelectItemControl(GetID, (int)_facadeLayout.GetID, i);
+                    GUIControl.SelectItemControl(GetID, _facadeLayout.GetID, i);
                     break;
                 }
             }

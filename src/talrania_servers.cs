@@ -63,9 +63,7 @@ namespace belsaVia
 
         public override bool Init()
         {
-            var talraNiaSkin = (GUIGraphicsContext.Skin + @"\talrania_servers.xml");
-            var result = Load(talraNiaSkin);
-            return result;
+            return Load(GUIGraphicsContext.Skin + @"\talrania_servers.xml");
         }
 
         protected override void OnPreviousWindow()
@@ -229,12 +227,11 @@ namespace belsaVia
         private GUIListItem CreateListItemFrom(configTalrania server)
         {
             // MusicTag carries the server object, which SetSelectedServer and OnClicked cast back.
-            var tmp = new GUIListItem
+            return new GUIListItem
                           {
                               Label = server.ipaddress, 
                               MusicTag = server
                           };
-            return tmp;
         }
         protected override void OnClicked(int controlId, GUIControl control, Action.ActionType actionType)
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using MediaPortal.Configuration;
@@ -35,13 +34,11 @@ namespace belsaVia.Configuration
                         try
                         {
                             fs.Position = 0;
-                            var newConfig = (config) s.Deserialize(tr);
-                            _servers = newConfig;
+                            _servers = (config) s.Deserialize(tr);
                             // Keeps talrania non-null so callers can enumerate it without checks.
                             if (_servers.talrania == null)
                             {
-                                var l = new List<configTalrania>();
-                                _servers.talrania = l.ToArray();
+                                _servers.talrania = new configTalrania[0];
                             }
                         }
                         catch (Exception ex)
@@ -59,8 +56,7 @@ namespace belsaVia.Configuration
                     else
                     {
                         _servers = new config();
-                        var l = new List<configTalrania>();
-                        _servers.talrania = l.ToArray();
+                        _servers.talrania = new configTalrania[0];
                     }
                 }
                 return _servers;

@@ -170,8 +170,7 @@ namespace belsaVia.Utility
         private static Image ByteArrayToImage(byte[] byteArrayIn)
         {
             var ms = new MemoryStream(byteArrayIn);
-            var returnImage = Image.FromStream(ms);
-            return returnImage;
+            return Image.FromStream(ms);
         }
 
         public static Image GetImageFromUrl(string url)
