@@ -30,7 +30,7 @@ namespace belsaVia
         /// <summary>
         /// Id of the standard OK dialog window, fetched for every message box shown here.
         /// </summary>
-        private const int MessageBoxId = 2002;
+        private const int MessageBoxId = (int)Window.WINDOW_DIALOG_OK;
 
         [SkinControl(50)] private readonly GUIFacadeControl _facadeLayout = null;
         [SkinControl(500)] private readonly GUIImage _videoPlayer = null;

@@ -16,7 +16,7 @@ namespace belsaVia
         #region skin variables
 
         private const int WindowId = 157803;
-        private const int MessageBoxId = 2002;
+        private const int MessageBoxId = (int)Window.WINDOW_DIALOG_OK;
         /// <summary>
         /// The skin's images 500 to 503 are the slots; Streamer's cameraID 0 to 3 picks one.
         /// </summary>
