@@ -168,10 +168,10 @@ namespace belsaVia
 
                 // Starts the live view for whichever item the facade reports as selected once the
                 // list is filled; -1 means nothing is selected.
-                int selectedCamera = _facadeLayout.SelectedListItemIndex;
-                if (selectedCamera != -1)
+                int selectedIndex = _facadeLayout.SelectedListItemIndex;
+                if (selectedIndex != -1)
                 {
-                    _selectedCamera = (Content.Camera)_facadeLayout[selectedCamera].TVTag;
+                    _selectedCamera = (Content.Camera)_facadeLayout[selectedIndex].TVTag;
                     // Only online cameras with a known address get a live stream; others keep
                     // whatever image is showing.
                     if ((_selectedCamera.Online) && !string.IsNullOrEmpty(_selectedCamera.IPAddress))
@@ -254,10 +254,10 @@ namespace belsaVia
         {
             try
             {
-                int selectedCamera = _facadeLayout.SelectedListItemIndex;
-                if (selectedCamera != -1)
+                int selectedIndex = _facadeLayout.SelectedListItemIndex;
+                if (selectedIndex != -1)
                 {
-                    _selectedCamera = (Content.Camera)_facadeLayout[selectedCamera].TVTag;
+                    _selectedCamera = (Content.Camera)_facadeLayout[selectedIndex].TVTag;
                     // The previous camera's stream is stopped whatever this one is, so an offline
                     // camera shows the offline image instead of the previous camera.
                     Cleanup();
@@ -282,10 +282,10 @@ namespace belsaVia
             {
                 if (control == _facadeLayout)
                 {
-                    int selectedCamera = _facadeLayout.SelectedListItemIndex;
-                    if (selectedCamera != -1)
+                    int selectedIndex = _facadeLayout.SelectedListItemIndex;
+                    if (selectedIndex != -1)
                     {
-                        _selectedCamera = (Content.Camera)_facadeLayout[selectedCamera].TVTag;
+                        _selectedCamera = (Content.Camera)_facadeLayout[selectedIndex].TVTag;
                         // Selecting an item restarts the stream without the online check used on
                         // cursor moves.
                         PlayLiveViewFromSelectedCamera();
@@ -301,11 +301,11 @@ namespace belsaVia
                     // id is handed over through the "#talrania_oid" property read there.
                     Cleanup();
                     GUIPropertyManager.SetProperty("#talrania_oid", _selectedCamera.Id.ToString());
-                    var dlg = new talrania_content();
-                    GUIWindow win = dlg;
+                    var contentWindow = new talrania_content();
+                    GUIWindow win = contentWindow;
                     GUIWindowManager.Add(ref win);
-                    dlg.Init();
-                    GUIWindowManager.ActivateWindow(dlg.GetID, false);
+                    contentWindow.Init();
+                    GUIWindowManager.ActivateWindow(contentWindow.GetID, false);
                 }
 
                 // Each command button maps to one server command; an empty string means the click
@@ -349,7 +349,7 @@ namespace belsaVia
 
         #endregion
 
-        #region IMJpegViewer implementation
+        #region Live view
 
         private void PlayLiveViewFromSelectedCamera()
         {

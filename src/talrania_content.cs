@@ -210,13 +210,13 @@ namespace belsaVia
             base.OnClicked(controlId, control, actionType);
             if (control == _coverLayout)
             {
-                var selectedFile = _coverLayout.SelectedListItemIndex;
-                if (selectedFile != -1)
+                var selectedIndex = _coverLayout.SelectedListItemIndex;
+                if (selectedIndex != -1)
                 {
-                    var preview = (Preview)_coverLayout[selectedFile].MusicTag;
+                    var preview = (Preview)_coverLayout[selectedIndex].MusicTag;
                     // The played index is remembered so returning to this window reselects the
                     // same card.
-                    GUIPropertyManager.SetProperty("#ispycard", selectedFile.ToString());
+                    GUIPropertyManager.SetProperty("#ispycard", selectedIndex.ToString());
                     _player.PlayMovie(
                             "http://" + Server.ipaddress + ":" + Server.port + "/loadclip.mp4?oid=" + CameraID + "&ot=2&fn=" + preview.VideoFileName,
                             string.Format("{0:G}", preview.Created));

@@ -114,9 +114,9 @@ namespace belsaVia
                     {
                         // An exception here is reported for this server only, and the loop moves
                         // on to the next one.
-                        var camlist = Configuration.Content.Cameras(server, true).Count;
+                        var cameraCount = Configuration.Content.Cameras(server, true).Count;
                         // Servers without cameras get a dialog and are not added to the list.
-                        if (camlist == 0)
+                        if (cameraCount == 0)
                         {
                             using (var dlg = (GUIDialogOK)GUIWindowManager.GetWindow((int)Window.WINDOW_DIALOG_OK))
                             {

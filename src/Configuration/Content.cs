@@ -49,8 +49,7 @@ namespace belsaVia.Configuration
                     return cached.CameraList;
             }
            var ret = new List<Camera>();
-           // Times out after 5 of the units Tools.GetFullUrlContent takes; any text without "OK"
-           // counts as a refusal.
+           // Times out after 5 seconds; any text without "OK" counts as a refusal.
            var body = Tools.GetFullUrlContent("http://" + talraniaServer.ipaddress + ":" + talraniaServer.port + "/getobjectlist", 5);
 
             if (body.IndexOf("OK") != -1)
