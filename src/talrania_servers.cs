@@ -92,7 +92,9 @@ namespace belsaVia
                     _streamer.SignalToStop();
                     _streamer.WaitForStop();
                     _streamer = null;
-                    // The last frame's texture is released too.
+                    // The last frame's texture is taken from the image and released, as a new
+                    // frame does with the one before it.
+                    _videoPlayer.RemoveMemoryImageTexture();
                     GUITextureManager.ReleaseTexture("[talrania:video" + _framecount + "]");
                 }
             }
